@@ -19,18 +19,31 @@ namespace AlchemyKurulum
     {
         public const string Ad = "Alchemy Launcher";
         public const string Surum = "1.9";
-        public static readonly string Kok = "https://launcher.example/indir/";
+        public static readonly string Kok = Environment.GetEnvironmentVariable("ALCHEMY_KOK") ?? "https://launcher.example/indir/";
         public static string PaketBilgiAdresi { get { return Kok + "paket.json"; } }
         public const string Kayit = @"Software\Microsoft\Windows\CurrentVersion\Uninstall\AlchemyLauncher";
         /// <summary>
-        /// The folder sits at the root of the system drive, for example C:\AlchemyClient.
+        /// The folder sits at the root of the system drive, for example C:\AlchemyClient; where no
+        /// system folder is known, as under Mono, at the root of the file system.
         /// </summary>
-        public static string VarsayilanKlasor { get { return Path.Combine(Path.GetPathRoot(Environment.SystemDirectory), "AlchemyClient"); } }
+        public static string VarsayilanKlasor { get { return Path.Combine(Path.GetPathRoot(Environment.SystemDirectory.Length > 0 ? Environment.SystemDirectory : Path.GetFullPath("/")), "AlchemyClient"); } }
         public const string Exe = "AlchemyLauncher.exe";
         public const string Kaldirici = "Kaldir.exe";
         public const string Kisayol = "Alchemy Launcher.lnk";
         public static string MasaustuKisayolu { get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), Kisayol); } }
-        public static string BaslatKisayolu { get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), Kisayol); } }
+        /// <summary>
+        /// Where the system gives no Start menu folder, as under Mono, the folder in which Windows
+        /// keeps it for the user is used.
+        /// </summary>
+        public static string BaslatKisayolu
+        {
+            get
+            {
+                string k = Environment.GetFolderPath(Environment.SpecialFolder.Programs);
+                if (k.Length == 0) k = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Microsoft", "Windows", "Start Menu", "Programs");
+                return Path.Combine(k, Kisayol);
+            }
+        }
         public static readonly Color Lacivert = Color.FromArgb(15, 25, 35);
         public static readonly Color Koyu = Color.FromArgb(11, 19, 27);
         public static readonly Color Kart = Color.FromArgb(31, 42, 54);

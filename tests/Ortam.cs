@@ -125,7 +125,7 @@ namespace AlchemyKurulum.Testler
         {
             for (Stopwatch sw = Stopwatch.StartNew(); sw.ElapsedMilliseconds < ms; Thread.Sleep(250))
             {
-                string id = Komut("xdotool", "search", "--name", desen);
+                string id = Komut("xdotool", "search", "--onlyvisible", "--name", desen);
                 if (id.Length > 0) return id.Split('\n')[0];
             }
             return null;

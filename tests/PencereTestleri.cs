@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using Xunit;
 
 namespace AlchemyKurulum.Testler
@@ -39,6 +40,7 @@ namespace AlchemyKurulum.Testler
                 try
                 {
                     string pencere = Ortam.Pencere("^Alchemy Launcher Kurulum$");
+                    Thread.Sleep(1000);  // the options' click areas are set by the first paint
                     Ortam.Tikla(pencere, 40, 257);   // Masaüstüne kısayol koy
                     Ortam.Tikla(pencere, 40, 287);   // Başlat menüsüne ekle
                     Ortam.Tikla(pencere, 538, 337);  // KUR

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Net;
-using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using Xunit;
@@ -36,8 +34,7 @@ namespace AlchemyKurulum.Testler
         public void YabanciParcaKaldigiYerdenSurerVeOzetTutmayincaSilinir()
         {
             string klasor = Ortam.YeniKlasor("parca");
-            string sha;
-            using (SHA256 s = SHA256.Create()) sha = string.Concat(s.ComputeHash(File.ReadAllBytes(Ortam.Arsiv)).Select(b => b.ToString("x2")));
+            string sha = (string)Ortam.Islem("DosyaSha256", Ortam.Arsiv, Ortam.Sus);
             long boyut = new FileInfo(Ortam.Arsiv).Length;
             string parca = Path.Combine(klasor, ".alchemy-paket-" + sha.Substring(0, 12) + ".zip.part");
             File.WriteAllBytes(parca, new byte[boyut / 2]);

@@ -161,9 +161,15 @@ namespace AlchemyKurulum.Testler
         /// </summary>
         public static string Kayit(string ev, string ad)
         {
-            string dosya = Path.Combine(ev, ".mono/registry/CurrentUser", Sabit.Kayit.Replace('\\', '/').ToLowerInvariant(), "values.xml");
+            string dosya = KayitDosyasi(ev);
             if (!File.Exists(dosya)) return null;
             return XDocument.Load(dosya).Root.Elements("value").Where(v => (string)v.Attribute("name") == ad).Select(v => v.Value).FirstOrDefault();
+        }
+
+        /// <summary>The file in which Mono keeps the Uninstall key's values.</summary>
+        public static string KayitDosyasi(string ev)
+        {
+            return Path.Combine(ev, ".mono/registry/CurrentUser", Sabit.Kayit.Replace('\\', '/').ToLowerInvariant(), "values.xml");
         }
 
         public static string Masaustu(string ev) { return Path.Combine(ev, "Desktop", Sabit.Kisayol); }

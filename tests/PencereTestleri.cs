@@ -29,9 +29,9 @@ namespace AlchemyKurulum.Testler
         {
             string ev = Ortam.YeniKlasor("ev"), klasor = Ortam.LauncherliKlasor();
             // An earlier install recorded in Mono's registry store gives the window its folder.
-            string kayit = Path.Combine(ev, ".mono/registry/CurrentUser", Sabit.Kayit.Replace('\\', '/').ToLowerInvariant());
-            Directory.CreateDirectory(kayit);
-            File.WriteAllText(Path.Combine(kayit, "values.xml"),
+            string kayit = Ortam.KayitDosyasi(ev);
+            Directory.CreateDirectory(Path.GetDirectoryName(kayit));
+            File.WriteAllText(kayit,
                 "<values><value name=\"InstallLocation\" type=\"string\">" + klasor + "</value></values>");
             string launcher = Path.Combine(klasor, "AlchemyLauncher.exe");
             using (Process p = Ortam.Baslat(Ortam.Kurulum, ev))

@@ -120,7 +120,6 @@ namespace AlchemySunucu
                     cevap.AddHeader("Content-Range", "bytes " + bas + "-" + (boy - 1) + "/" + boy);
                     fs.Seek(bas, SeekOrigin.Begin);
                 }
-                else bas = 0;
                 cevap.ContentType = "application/octet-stream";
                 cevap.ContentLength64 = boy - bas;
                 fs.CopyTo(cevap.OutputStream, 1 << 16);

@@ -194,7 +194,7 @@ namespace AlchemyKurulum
         static void KaldiriciYap(string hedef)
         {
             string kaynak = Application.ExecutablePath;
-            string hedefExe = Path.Combine(hedef, "Kaldir.exe");
+            string hedefExe = Path.Combine(hedef, Sabit.Kaldirici);
             // When the running program is already the uninstaller in this folder, it would be
             // copying onto itself, so the copy is skipped.
             if (string.Equals(Path.GetFullPath(kaynak), Path.GetFullPath(hedefExe), StringComparison.OrdinalIgnoreCase)) return;
@@ -352,7 +352,7 @@ namespace AlchemyKurulum
                 kisayol.SetPath(hedef);
                 kisayol.SetWorkingDirectory(klasor);
                 kisayol.SetIconLocation(hedef, 0);
-                kisayol.SetDescription("Alchemy Launcher");
+                kisayol.SetDescription(Sabit.Ad);
                 ((global::System.Runtime.InteropServices.ComTypes.IPersistFile)kisayol).Save(lnk, false);
             }
             finally { Marshal.ReleaseComObject(kisayol); }
@@ -383,7 +383,7 @@ namespace AlchemyKurulum
         {
             try
             {
-                using (var anahtar = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\AlchemyLauncher"))
+                using (var anahtar = Registry.CurrentUser.OpenSubKey(Sabit.Kayit))
                     return anahtar == null ? null : anahtar.GetValue("InstallLocation") as string;
             }
             catch { return null; }
@@ -404,18 +404,18 @@ namespace AlchemyKurulum
             durum("Alchemy istemcisi kuruluyor...", 0.08);
             IstemciyiKur(klasor, durum);
             durum("Launcher yükleniyor...", 0.91);
-            string launcher = Path.Combine(klasor, "AlchemyLauncher.exe");
+            string launcher = Path.Combine(klasor, Sabit.Exe);
             LauncherIndir.Indir(launcher, durum);
             KaldiriciYap(klasor);
-            string kaldir = Path.Combine(klasor, "Kaldir.exe");
+            string kaldir = Path.Combine(klasor, Sabit.Kaldirici);
             durum("Kısayollar oluşturuluyor...", 0.94);
             if (masaustu) KisayolYap(Sabit.MasaustuKisayolu, launcher, klasor);
             if (baslat) KisayolYap(Sabit.BaslatKisayolu, launcher, klasor);
             durum("Kaydediliyor...", 0.97);
-            using (var anahtar = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\AlchemyLauncher"))
+            using (var anahtar = Registry.CurrentUser.CreateSubKey(Sabit.Kayit))
             {
-                anahtar.SetValue("DisplayName", "Alchemy Launcher");
-                anahtar.SetValue("DisplayVersion", "1.9");
+                anahtar.SetValue("DisplayName", Sabit.Ad);
+                anahtar.SetValue("DisplayVersion", Sabit.Surum);
                 anahtar.SetValue("Publisher", "Alchemy");
                 anahtar.SetValue("DisplayIcon", launcher + ",0");
                 anahtar.SetValue("InstallLocation", klasor);
@@ -439,11 +439,11 @@ namespace AlchemyKurulum
             // folder.
             string klasor = KuruluKlasor() ?? Application.StartupPath;
             klasor = Path.GetFullPath(klasor);
-            string launcher = Path.Combine(klasor, "AlchemyLauncher.exe");
+            string launcher = Path.Combine(klasor, Sabit.Exe);
             durum("Launcher kapatılıyor...", 0.10);
             LauncherKapat(klasor);
             durum("Dosyalar siliniyor...", 0.40);
-            foreach (string ad in new[] { "AlchemyLauncher.exe", "AlchemyLauncher.exe.yeni" })
+            foreach (string ad in new[] { Sabit.Exe, Sabit.Exe + ".yeni" })
                 try { File.Delete(Path.Combine(klasor, ad)); } catch { }
             durum("Kısayollar kaldırılıyor...", 0.60);
             // A shortcut is removed only if it points to this install's launcher. Shortcuts with
@@ -452,10 +452,10 @@ namespace AlchemyKurulum
                 if (File.Exists(kök) && string.Equals(KisayolHedefi(kök), launcher, StringComparison.OrdinalIgnoreCase))
                     try { File.Delete(kök); } catch { }
             durum("Kayıt siliniyor...", 0.80);
-            try { Registry.CurrentUser.DeleteSubKeyTree(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\AlchemyLauncher"); } catch { }
+            try { Registry.CurrentUser.DeleteSubKeyTree(Sabit.Kayit); } catch { }
             if (ayarlariSil)
                 try { Directory.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "AlchemyLauncher"), true); } catch { }
-            string kendi = Path.Combine(klasor, "Kaldir.exe");
+            string kendi = Path.Combine(klasor, Sabit.Kaldirici);
             if (File.Exists(kendi))
             {
                 // A running executable cannot delete itself. Flag 0x4 with a null target asks

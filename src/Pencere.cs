@@ -317,7 +317,7 @@ namespace AlchemyKurulum
                 // Prefers the recorded install folder and falls back to the one chosen here when
                 // none is found.
                 string kurulu = Islem.KuruluKlasor() ?? klasor;
-                Process.Start(new ProcessStartInfo(Path.Combine(kurulu, "AlchemyLauncher.exe")) { WorkingDirectory = kurulu });
+                Process.Start(new ProcessStartInfo(Path.Combine(kurulu, Sabit.Exe)) { WorkingDirectory = kurulu });
             }
             catch { }
         }

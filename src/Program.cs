@@ -11,7 +11,7 @@ namespace AlchemyKurulum
         {
             // A copy named Kaldir.exe starts in uninstall mode with no switches needed.
             bool kaldir = Path.GetFileName(Application.ExecutablePath)
-                .Equals("Kaldir.exe", StringComparison.OrdinalIgnoreCase);
+                .Equals(Sabit.Kaldirici, StringComparison.OrdinalIgnoreCase);
             bool sessiz = false, kisayolsuz = false, ayarlar = false;
             string hedef = null;
             for (int i = 0; i < args.Length; i++)
@@ -28,7 +28,7 @@ namespace AlchemyKurulum
                     {
                         string k = Path.GetFullPath(args[++i]);
                         Directory.CreateDirectory(k);
-                        return LauncherIndir.Indir(Path.Combine(k, "AlchemyLauncher.exe"), delegate { });
+                        return LauncherIndir.Indir(Path.Combine(k, Sabit.Exe), delegate { });
                     }
                     catch { return -1; }
                 }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.IO.Compression;
 using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -113,8 +114,8 @@ namespace AlchemyKurulum
                 throw new IOException("Seçilen diskte yeterli boş alan yok. İndirme ve kurulum için en az " + (gereken / 1073741824.0).ToString("0.0") + " GB boş alan gerekli.");
 
             int bayatDeneme = 0;
-            var ilerleme = System.Diagnostics.Stopwatch.StartNew();
-            var hizOlcum = System.Diagnostics.Stopwatch.StartNew();
+            var ilerleme = Stopwatch.StartNew();
+            var hizOlcum = Stopwatch.StartNew();
             long hizBaz = alinan;
             double hiz = 0;
             Indiriyor = true;
@@ -220,7 +221,7 @@ namespace AlchemyKurulum
         static long ZiptenKur(Stream paket, string hedef, Action<string, double> durum, double bas, double son)
         {
             long toplam = 0, yazilan = 0, son_bildirilen = 0;
-            var sw = System.Diagnostics.Stopwatch.StartNew();
+            var sw = Stopwatch.StartNew();
             using (var arsiv = new ZipArchive(paket, ZipArchiveMode.Read, leaveOpen: true))
             {
                 foreach (var kayit in arsiv.Entries) toplam += kayit.Length;
@@ -353,7 +354,7 @@ namespace AlchemyKurulum
                 kisayol.SetWorkingDirectory(klasor);
                 kisayol.SetIconLocation(hedef, 0);
                 kisayol.SetDescription(Sabit.Ad);
-                ((global::System.Runtime.InteropServices.ComTypes.IPersistFile)kisayol).Save(lnk, false);
+                ((IPersistFile)kisayol).Save(lnk, false);
             }
             finally { Marshal.ReleaseComObject(kisayol); }
         }
@@ -369,7 +370,7 @@ namespace AlchemyKurulum
                 var kisayol = (IShellLinkW)new KabukBaglantisi();
                 try
                 {
-                    ((global::System.Runtime.InteropServices.ComTypes.IPersistFile)kisayol).Load(lnk, 0);
+                    ((IPersistFile)kisayol).Load(lnk, 0);
                     var hedef = new StringBuilder(520);
                     kisayol.GetPath(hedef, hedef.Capacity, IntPtr.Zero, 0);
                     return hedef.ToString();

@@ -113,7 +113,7 @@ namespace AlchemyKurulum
             if (surucu.AvailableFreeSpace < gereken)
                 throw new IOException("Seçilen diskte yeterli boş alan yok. İndirme ve kurulum için en az " + (gereken / 1073741824.0).ToString("0.0") + " GB boş alan gerekli.");
 
-            int bayatDeneme = 0;
+            int ardisikHata = 0;
             var ilerleme = Stopwatch.StartNew();
             var hizOlcum = Stopwatch.StartNew();
             long hizBaz = alinan;
@@ -159,16 +159,16 @@ namespace AlchemyKurulum
                         if (alinan < p.Boyut) throw new IOException("bağlantı erken kapandı");
                         // A request that completes resets the failure count, so the limit of 8
                         // applies to consecutive failures, not to the whole download.
-                        bayatDeneme = 0;
+                        ardisikHata = 0;
                     }
                     catch (Exception hata)
                     {
-                        bayatDeneme++;
+                        ardisikHata++;
                         // Failure 9 in a row aborts the install. The .part file is kept, so a
                         // later run resumes from it.
-                        if (bayatDeneme > 8) throw new IOException("İstemci indirilemedi (" + hata.Message + "). Kurulumu yeniden başlatırsan kaldığı yerden devam eder.");
-                        durum("Bağlantı koptu, yeniden deneniyor (" + bayatDeneme + "/8)...", 0.08 + 0.50 * Math.Min(alinan, p.Boyut) / p.Boyut);
-                        Thread.Sleep(Math.Min(15000, 2000 * bayatDeneme));
+                        if (ardisikHata > 8) throw new IOException("İstemci indirilemedi (" + hata.Message + "). Kurulumu yeniden başlatırsan kaldığı yerden devam eder.");
+                        durum("Bağlantı koptu, yeniden deneniyor (" + ardisikHata + "/8)...", 0.08 + 0.50 * Math.Min(alinan, p.Boyut) / p.Boyut);
+                        Thread.Sleep(Math.Min(15000, 2000 * ardisikHata));
                         // After a failure, the true resume point is whatever actually reached the
                         // .part file, not the in-memory counter, which may include bytes that were
                         // never flushed.
@@ -220,7 +220,7 @@ namespace AlchemyKurulum
 
         static long ZiptenKur(Stream paket, string hedef, Action<string, double> durum, double bas, double son)
         {
-            long toplam = 0, yazilan = 0, son_bildirilen = 0;
+            long toplam = 0, yazilan = 0, sonBildirilen = 0;
             var sw = Stopwatch.StartNew();
             using (var arsiv = new ZipArchive(paket, ZipArchiveMode.Read, leaveOpen: true))
             {
@@ -246,8 +246,8 @@ namespace AlchemyKurulum
                     long eski = File.Exists(olasiHedef) ? new FileInfo(olasiHedef).Length : 0;
                     if (bilgi.Length > eski) gereken += bilgi.Length - eski;
                 }
-                var sürücü = new DriveInfo(Path.GetPathRoot(Path.GetFullPath(hedef)));
-                if (sürücü.AvailableFreeSpace < gereken)
+                var surucu = new DriveInfo(Path.GetPathRoot(Path.GetFullPath(hedef)));
+                if (surucu.AvailableFreeSpace < gereken)
                     throw new IOException("Seçilen diskte yeterli boş alan yok. İstemci için en az " + (gereken / 1073741824.0).ToString("0.0") + " GB boş alan gerekli.");
                 foreach (var kayit in arsiv.Entries)
                 {
@@ -275,12 +275,12 @@ namespace AlchemyKurulum
                             // Progress is reported every 16 MB written or every 250 ms, whichever
                             // comes first. This keeps UI updates bounded on both fast and slow
                             // disks.
-                            if ((yazilan + dosyaBoyut) - son_bildirilen >= (16L << 20) || sw.ElapsedMilliseconds > 250)
+                            if ((yazilan + dosyaBoyut) - sonBildirilen >= (16L << 20) || sw.ElapsedMilliseconds > 250)
                             {
-                                son_bildirilen = yazilan + dosyaBoyut;
+                                sonBildirilen = yazilan + dosyaBoyut;
                                 sw.Restart();
-                                double oran = bas + (son - bas) * Math.Min(1.0, (double)son_bildirilen / toplam);
-                                durum("İstemci kuruluyor... " + (son_bildirilen / 1073741824.0).ToString("0.0") + " / " + (toplam / 1073741824.0).ToString("0.0") + " GB", oran);
+                                double oran = bas + (son - bas) * Math.Min(1.0, (double)sonBildirilen / toplam);
+                                durum("İstemci kuruluyor... " + (sonBildirilen / 1073741824.0).ToString("0.0") + " / " + (toplam / 1073741824.0).ToString("0.0") + " GB", oran);
                             }
                         }
                     }
@@ -449,9 +449,9 @@ namespace AlchemyKurulum
             durum("Kısayollar kaldırılıyor...", 0.60);
             // A shortcut is removed only if it points to this install's launcher. Shortcuts with
             // the same name that point elsewhere are left alone.
-            foreach (string kök in new[] { Sabit.MasaustuKisayolu, Sabit.BaslatKisayolu })
-                if (File.Exists(kök) && string.Equals(KisayolHedefi(kök), launcher, StringComparison.OrdinalIgnoreCase))
-                    try { File.Delete(kök); } catch { }
+            foreach (string kisayol in new[] { Sabit.MasaustuKisayolu, Sabit.BaslatKisayolu })
+                if (File.Exists(kisayol) && string.Equals(KisayolHedefi(kisayol), launcher, StringComparison.OrdinalIgnoreCase))
+                    try { File.Delete(kisayol); } catch { }
             durum("Kayıt siliniyor...", 0.80);
             try { Registry.CurrentUser.DeleteSubKeyTree(Sabit.Kayit); } catch { }
             if (ayarlariSil)
